@@ -1,0 +1,9 @@
+namespace Quavivel.PasswordGenerator.Model;
+
+public enum PasswordStrength
+{
+    Weak,
+    Medium,
+    Strong,
+    Best
+}
