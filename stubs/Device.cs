@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
 using Android.App;
-using Android.BillingClient.Api;
 using Android.Content;
 using Android.Runtime;
 using Android.Views;
@@ -78,7 +77,7 @@ public class Device : IDisposable
     }
 
     /// <summary>Creates the [Application] class, then starts the MainLauncher activity.</summary>
-    public Device Launch()
+    public void Launch()
     {
         _ui = new Thread(() =>
         {
@@ -100,7 +99,6 @@ public class Device : IDisposable
             app.OnCreate();
             Start(types.Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
         });
-        return this;
     }
 
     public void Dispose() => _queue.CompleteAdding();
