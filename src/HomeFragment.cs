@@ -280,7 +280,7 @@ public class HomeFragment : Fragment
         }
 
         // Copy Password
-        var clipboard = (ClipboardManager)Context.GetSystemService(Context.ClipboardService);
+        var clipboard = (Android.Content.ClipboardManager)Context.GetSystemService(Context.ClipboardService);
         // "P" is only the clip's label. The clipboard holds the password as plain text.
         var clip = ClipData.NewPlainText("P", _generatedPassword);
         clipboard.PrimaryClip = clip;

@@ -76,16 +76,17 @@ namespace Quavivel.PasswordGenerator
 
         /// <summary>
         /// Click handlers are detached before awaiting the billing disconnect, so no item clicks
-        /// are handled while teardown is in progress.
+        /// are handled while teardown is in progress. The base call comes before the await, as
+        /// Android requires it before OnDestroy returns.
         /// </summary>
         protected async override void OnDestroy()
         {
             _lvInAppProducts.ItemClick -= OnProdcutItemClick;
             _lvFreeProducts.ItemClick -= OnFreeProdcutItemClick;
 
-            await DisconnectBillingAsync();
-
             base.OnDestroy();
+
+            await DisconnectBillingAsync();
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)
@@ -373,13 +374,16 @@ namespace Quavivel.PasswordGenerator
             }
 
             // Maps product state to the buy label, pending indicator and price. Purchased changes
-            // the buy text but leaves its visibility as it is.
+            // the buy text but leaves its visibility as it is; Available resets what a recycled row
+            // showed.
             switch (item.State)
             {
                 case ProductState.Available: // NOTE: Can be purachased
 #pragma warning disable CA1416
                     view.FindViewById<TextView>(Resource.Id.tvBuy).Visibility = ViewStates.Visible;
                     view.FindViewById<TextView>(Resource.Id.itemIndicator).Visibility = ViewStates.Gone;
+                    view.FindViewById<TextView>(Resource.Id.tvBuy).SetText("Get", TextView.BufferType.Normal);
+                    view.FindViewById<TextView>(Resource.Id.itemPrice).Visibility = ViewStates.Visible;
                     break;
                 case ProductState.InProcessing: // NOTE: Processiong something
                     view.FindViewById<TextView>(Resource.Id.tvBuy).Visibility = ViewStates.Visible;
