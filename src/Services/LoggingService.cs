@@ -22,7 +22,7 @@ namespace Quavivel.PasswordGenerator.Services
         internal const string WatchAdButtonClick = "watchad_btn_clicked";
         internal const string WatchAdMenuClick = "watchad_menu_clicked";
 
-        internal const string GenerarteButtonClicked = "generate_clicked";
+        internal const string GenerateButtonClicked = "generate_clicked";
         internal const string ShareMenuClicked = "share_clicked";
         internal const string ReviewMenuClicked = "review_clicked";
 
