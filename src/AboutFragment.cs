@@ -74,7 +74,7 @@ public class AboutFragment : Fragment
             // does not wait for the ad.
             Activity.RunOnUiThread(async () =>
             {
-                _loggingService.TrackEvent("watchad_menu_clicked");
+                _loggingService.TrackEvent(LoggingService.WatchAdMenuClick);
                 await WatchAdAsync();
             });
         }
@@ -185,7 +185,7 @@ public class AboutFragment : Fragment
 
     private async void OnWatchAdClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("watchad_btn_clicked");
+        _loggingService.TrackEvent(LoggingService.WatchAdButtonClick);
         await WatchAdAsync();
     }
 

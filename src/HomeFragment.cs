@@ -72,7 +72,7 @@ public class HomeFragment : Fragment
     {
         if (item.ItemId == Resource.Id.copy_pass)
         {
-            _loggingService.TrackEvent("copy_menu_clicked");
+            _loggingService.TrackEvent(LoggingService.CopyMenuClicked);
             CopyPassword();
         }
 
@@ -195,7 +195,7 @@ public class HomeFragment : Fragment
 
     private async void OnGenerateClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("generate_clicked");
+        _loggingService.TrackEvent(LoggingService.GenerateButtonClicked);
 
         // Counted before the review and ad checks, so they see a total that includes this click.
         // The counters are saved further down.
@@ -219,7 +219,7 @@ public class HomeFragment : Fragment
             // Show does not block, so the ad check and generation go on while the dialog is open.
             builder.Show();
 
-            _loggingService.TrackEvent("asked_review");
+            _loggingService.TrackEvent(LoggingService.AskedForReview);
         }
         
         // All three checks must pass: the frequency rule, no remove-ads license, and a loaded ad.
@@ -257,13 +257,13 @@ public class HomeFragment : Fragment
 
     private void OnCopyClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("copy_btn_clicked");
+        _loggingService.TrackEvent(LoggingService.CopyButtonClicked);
         CopyPassword();
     }
 
     private void OnExtraClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("extra_btn_clicked");
+        _loggingService.TrackEvent(LoggingService.ExtraButtonClicked);
         var intent = new Intent(Activity, typeof(PurchaseActivity));
 		Activity.StartActivity(intent);
     }

@@ -103,18 +103,18 @@ public class MainActivity : AppCompatActivity, NavigationBarView.IOnItemSelected
         switch (id)
         {
             case Resource.Id.review:
-                _loggingService.TrackEvent("review_clicked");
+                _loggingService.TrackEvent(LoggingService.ReviewMenuClicked);
                 Model.Settings.Instance.Reviewed = true;
                 SettingsHelper.SavePasswordStats();
 
                 MarketHelper.NavigateToReview(this);
                 break;
             case Resource.Id.share:
-                _loggingService.TrackEvent("share_clicked");
+                _loggingService.TrackEvent(LoggingService.ShareMenuClicked);
                 ShareHelper.Share(this, _utmSource, _utmMedium);
                 break;
             case Resource.Id.extra:
-                _loggingService.TrackEvent("extra_menu_clicked");
+                _loggingService.TrackEvent(LoggingService.ExtraMenuClicked);
                 var intent = new Intent(this, typeof(PurchaseActivity));
                 StartActivity(intent);
                 break;

@@ -65,13 +65,13 @@ public class PassManFragment : Fragment
 
     private void OnMoreInfoClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("moreinfo_btn_clicked");
+        _loggingService.TrackEvent(LoggingService.MoreInfoButtonClicked);
         MarketHelper.NavigateToUrl(Context, "https://www.vendor.example/passwordmanager/");
     }
 
     private void OnDownloadClick(object sender, EventArgs e)
     {
-        _loggingService.TrackEvent("download_btn_clicked");
+        _loggingService.TrackEvent(LoggingService.DownloadButtonClicked);
         // Store package name of the companion app.
         MarketHelper.NavigateToApp(Context, "com.quavivel.passwordmanager");
     }
