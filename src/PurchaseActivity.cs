@@ -121,7 +121,7 @@ namespace Quavivel.PasswordGenerator
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(ConnectBillingAsync)}");
+                ExceptionHelper.Publish(ex, nameof(ConnectBillingAsync));
 
                 #region Update UI (Error)
                 UpdateLoadingMessage(GetString(Resource.String.MsgErrorLoadingProductsFromPlayStore));
@@ -140,7 +140,7 @@ namespace Quavivel.PasswordGenerator
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(DisconnectBillingAsync)}");
+                ExceptionHelper.Publish(ex, nameof(DisconnectBillingAsync));
             }
         }
 
@@ -193,7 +193,7 @@ namespace Quavivel.PasswordGenerator
             catch (InAppPurchaseException pEx)
             {
                 Android.Util.Log.Debug(_tag, $"PurchaseError: {pEx.PurchaseError}, Message: {pEx.Message}");
-                ExceptionHelper.Publish(pEx, $"{nameof(OnProdcutItemClick)}");
+                ExceptionHelper.Publish(pEx, nameof(OnProdcutItemClick));
                 // NOTE: In general we should only fail silently if a user clicks on an item twice by
                 //       accident and avoid showing this particular error message.
                 if (pEx.PurchaseError != PurchaseError.ItemAlreadyOwned) 
@@ -212,7 +212,7 @@ namespace Quavivel.PasswordGenerator
             catch (Exception ex)
             {
                 Android.Util.Log.Debug(_tag, ex.ToString());
-                ExceptionHelper.Publish(ex, $"{nameof(OnProdcutItemClick)}");
+                ExceptionHelper.Publish(ex, nameof(OnProdcutItemClick));
                 // Other errors show only the fixed message, without exception details.
                 AlertDialog.Builder dialog = new (this);
                 dialog.SetTitle(product.Name);
@@ -237,7 +237,7 @@ namespace Quavivel.PasswordGenerator
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(OnFreeProdcutItemClick)}");
+                ExceptionHelper.Publish(ex, nameof(OnFreeProdcutItemClick));
                 MarketHelper.NavigateToApp(this, @"com.quavivel.alphabetmatchplus");
             }
         }
@@ -282,7 +282,7 @@ namespace Quavivel.PasswordGenerator
             catch (InAppPurchaseException pEx)
             {
                 Android.Util.Log.Debug(_tag, $"PurchaseError: {pEx.PurchaseError}, Message: {pEx.Message}");
-                ExceptionHelper.Publish(pEx, $"{nameof(OnRestorePurchasesAsync)}");
+                ExceptionHelper.Publish(pEx, nameof(OnRestorePurchasesAsync));
                 // NOTE: In general we should only fail silently if a user clicks on an item twice by
                 //       accident and avoid showing this particular error message.
                 if (pEx.PurchaseError != PurchaseError.ItemAlreadyOwned)
@@ -297,7 +297,7 @@ namespace Quavivel.PasswordGenerator
             catch (Exception ex)
             {
                 Android.Util.Log.Debug(_tag, ex.ToString());
-                ExceptionHelper.Publish(ex, $"{nameof(OnRestorePurchasesAsync)}");
+                ExceptionHelper.Publish(ex, nameof(OnRestorePurchasesAsync));
                 AlertDialog.Builder dialog = new (this);
                 dialog.SetTitle(Resource.String.MsgRestorePurchaseError);
                 dialog.SetMessage(Resource.String.RestorePurchase);

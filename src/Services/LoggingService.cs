@@ -54,7 +54,7 @@ namespace Quavivel.PasswordGenerator.Services
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(TrackEvent)}");
+                ExceptionHelper.Publish(ex, nameof(TrackEvent));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Quavivel.PasswordGenerator.Services
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(TrackEvent)}");
+                ExceptionHelper.Publish(ex, nameof(TrackEvent));
             }
         }
 
@@ -78,7 +78,7 @@ namespace Quavivel.PasswordGenerator.Services
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(TrackEvent)}");
+                ExceptionHelper.Publish(ex, nameof(TrackEvent));
             }
         }
 
@@ -105,7 +105,7 @@ namespace Quavivel.PasswordGenerator.Services
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(TrackAdErrorEvent)}");
+                ExceptionHelper.Publish(ex, nameof(TrackAdErrorEvent));
             }
         }
 
@@ -123,7 +123,7 @@ namespace Quavivel.PasswordGenerator.Services
             }
             catch (Exception ex)
             {
-                ExceptionHelper.Publish(ex, $"{nameof(TrackProductBuyEvent)}");
+                ExceptionHelper.Publish(ex, nameof(TrackProductBuyEvent));
             }
         }
     }
