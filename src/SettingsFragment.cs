@@ -203,7 +203,7 @@ namespace Quavivel.PasswordGenerator
             {
                 // Inverse of OnResume's mapping: progress 0 means 5 characters.
                 Settings.Instance.NumberOfChars = e.Progress + 5;
-                _labelPasswordLength.Text = $"{Settings.Instance.NumberOfChars}"; ;
+                _labelPasswordLength.Text = $"{Settings.Instance.NumberOfChars}";
             }
         }
 
